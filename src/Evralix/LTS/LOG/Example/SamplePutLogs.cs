@@ -12,11 +12,11 @@ namespace Evralix.LTS.LOG.Example
         /// </summary>
         static public void Main()
         {
-            string endpoint = "your endpoint";
-            string accessKeyId = "your accessKey";
-            string accessKey = "your secretKey";
-            string logProject = "your logProject";
-            string logUnit = "your logUnit";
+            string endpoint = Environment.GetEnvironmentVariable("LTS_ENDPOINT") ?? "your endpoint";
+            string accessKeyId = Environment.GetEnvironmentVariable("LTS_ACCESS_KEY_ID") ?? "your accessKey";
+            string accessKey = Environment.GetEnvironmentVariable("LTS_ACCESS_KEY") ?? "your secretKey";
+            string logProject = Environment.GetEnvironmentVariable("LTS_LOG_PROJECT") ?? "your logProject";
+            string logUnit = Environment.GetEnvironmentVariable("LTS_LOG_UNIT") ?? "your logUnit";
 
             List<LogItem> logGroup = new List<LogItem>();
             // Each item gets the same keys once; Dictionary.Add throws if a key repeats within one

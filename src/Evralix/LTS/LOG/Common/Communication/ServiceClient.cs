@@ -8,8 +8,6 @@ using Google.Protobuf.Reflection;
 using Evralix.LTS.LOG.Common.Communication;
 using System.Net.Http.Headers;
 using System.Net.Http;
-using Evralix.LTS.LOG.Requests;
-using Evralix.LTS.LOG.Models;
 using OpenTelemetry.Proto.Logs.V1;
 
 namespace Evralix.LTS.LOG.Common.Communication
