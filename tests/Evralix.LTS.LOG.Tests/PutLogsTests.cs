@@ -59,6 +59,8 @@ namespace Evralix.LTS.LOG.Tests
                 PutLogsResponse response = client.PutLogs("project", "unit", new List<LogItem> { Item(1, "m", "k", "v") });
 
                 Assert.Equal(("403", "SignatureDoesNotMatch"), (response.StatusCode, response.Error));
+                // 403 is one of the default NoRetryCode, so it is sent once.
+                Assert.Equal(1, service.RequestCount);
                 Assert.Empty(service.Records);
             }
         }

@@ -172,7 +172,7 @@ namespace Evralix.LTS.LOG.Response
         /// </summary>
         public void Print()
         {
-            Console.WriteLine("Response:" + "  requestId:" + RequestId + "statusCode:" + StatusCode + " ,  message:" + Message + " ,  errorCode:" + Error + " ,  returnObj:" + JsonConvert.SerializeObject(ReturnObj));
+            Console.WriteLine("Response:" + "  requestId:" + RequestId + ",  statusCode:" + StatusCode + " ,  message:" + Message + " ,  errorCode:" + Error + " ,  returnObj:" + JsonConvert.SerializeObject(ReturnObj));
         }
     }
     public class PullLogsReturnObj

@@ -19,10 +19,10 @@ namespace Evralix.LTS.LOG.Common.Communication
         private double _backoffMultiplier;
         private List<string> _noRetryCode;
         /// <summary>
-        /// The HttpClient is static, so constructing another ServiceClient replaces the client used
-        /// by every instance.
+        /// Each ServiceClient keeps its own HttpClient, with the timeout and connections of its
+        /// config.
         /// </summary>
-        private static HttpClient _httpClient;
+        private HttpClient _httpClient;
         private static readonly Random RandomGenerator = new Random();
 
         public int MaxRetries { get; set; }
@@ -42,7 +42,7 @@ namespace Evralix.LTS.LOG.Common.Communication
                 MaxConnectionsPerServer = config.MaxConnections,
             };
             HttpClient httpClient = new HttpClient(handler);
-            httpClient.Timeout = TimeSpan.FromSeconds(config.RequestTimeout);
+            httpClient.Timeout = TimeSpan.FromMilliseconds(config.RequestTimeout);
             // The retry settings live in instance fields set here. The public properties below are
             // never read by the send methods.
             _maxRetries = config.MaxRetries;
@@ -70,26 +70,22 @@ namespace Evralix.LTS.LOG.Common.Communication
                     }
                     HttpResponseMessage response = _httpClient.SendAsync(request).GetAwaiter().GetResult();
                     string body = response.Content.ReadAsStringAsync().GetAwaiter().GetResult();
-                    string statusCode = response.StatusCode.ToString();
+                    string statusCode = ((int)response.StatusCode).ToString();
                     if (response.IsSuccessStatusCode)
                     {
                         return new IResponse(response.IsSuccessStatusCode, statusCode, body);
                     }
-                    // Status codes are compared by enum name, such as "NotFound", not by number.
-                    // NoRetryCode entries must use those names or they never match. A null list
-                    // throws here, which lands in the general catch.
+                    // Status codes are compared by number, such as "404", as NoRetryCode holds them.
+                    // A null list throws here, which lands in the general catch.
                     if (_noRetryCode.Contains(statusCode) || (retryCount >= _maxRetries))
                     {
                         return new IResponse(response.IsSuccessStatusCode, statusCode, body);
                     }
-                    // Math.Pow is truncated to int before multiplying, and so is the initial
-                    // delay. With multiplier 2 and initial 1.5 the delays are 1, 2, 4 seconds,
-                    // because 1.5 becomes 1. An initial delay below 1 makes every delay 0.
-                    int delay = (int)Math.Pow(_backoffMultiplier, retryCount) * (int)_initialDelaySeconds;
-                    // Jitter adds up to 10% of the delay, with the upper bound exclusive. A delay
-                    // of 8 gets 0 to 7 extra seconds' worth of Next(8)... in fact Next(0) returns
-                    // 0, so delays under 10 seconds get no jitter at all.
-                    delay = delay + RandomGenerator.Next((int)(delay * 0.1));
+                    // The delay is in fractional seconds: with multiplier 2 and initial 0.5 the
+                    // delays are 0.5, 1, 2 seconds.
+                    double delay = Math.Pow(_backoffMultiplier, retryCount) * _initialDelaySeconds;
+                    // Jitter adds up to 10% of the delay, with the upper bound exclusive.
+                    delay = delay + RandomGenerator.NextDouble() * delay * 0.1;
                     Task.Delay(TimeSpan.FromSeconds(delay)).GetAwaiter().GetResult();
                     Console.WriteLine("retry:" + retryCount.ToString());
                     retryCount++;
@@ -106,8 +102,8 @@ namespace Evralix.LTS.LOG.Common.Communication
                     {
                         throw ex;
                     }
-                    int delay = (int)Math.Pow(_backoffMultiplier, retryCount) * (int)_initialDelaySeconds;
-                    delay = delay + RandomGenerator.Next((int)(delay * 0.1));
+                    double delay = Math.Pow(_backoffMultiplier, retryCount) * _initialDelaySeconds;
+                    delay = delay + RandomGenerator.NextDouble() * delay * 0.1;
                     Task.Delay(TimeSpan.FromSeconds(delay)).GetAwaiter().GetResult();
                     Console.WriteLine("retry:" + retryCount.ToString());
                     retryCount++;
@@ -130,7 +126,7 @@ namespace Evralix.LTS.LOG.Common.Communication
                     }
                     HttpResponseMessage response = await _httpClient.SendAsync(request);
                     string body = await response.Content.ReadAsStringAsync();
-                    string statusCode = response.StatusCode.ToString();
+                    string statusCode = ((int)response.StatusCode).ToString();
                     if (response.IsSuccessStatusCode)
                     {
                         return new IResponse(response.IsSuccessStatusCode, statusCode, body);
@@ -139,8 +135,8 @@ namespace Evralix.LTS.LOG.Common.Communication
                     {
                         return new IResponse(response.IsSuccessStatusCode, statusCode, body);
                     }
-                    int delay = (int)Math.Pow(_backoffMultiplier, retryCount) * (int)_initialDelaySeconds;
-                    delay = delay + RandomGenerator.Next((int)(delay * 0.1));
+                    double delay = Math.Pow(_backoffMultiplier, retryCount) * _initialDelaySeconds;
+                    delay = delay + RandomGenerator.NextDouble() * delay * 0.1;
                     // Same backoff as the sync path, except the wait here does not block a thread.
                     await Task.Delay(TimeSpan.FromSeconds(delay));
                     Console.WriteLine(retryCount);
@@ -156,8 +152,8 @@ namespace Evralix.LTS.LOG.Common.Communication
                     {
                         throw ex;
                     }
-                    int delay = (int)Math.Pow(_backoffMultiplier, retryCount) * (int)_initialDelaySeconds;
-                    delay = delay + RandomGenerator.Next((int)(delay * 0.1));
+                    double delay = Math.Pow(_backoffMultiplier, retryCount) * _initialDelaySeconds;
+                    delay = delay + RandomGenerator.NextDouble() * delay * 0.1;
                     await Task.Delay(TimeSpan.FromSeconds(delay));
                     Console.WriteLine("retry:" + retryCount.ToString());
                     retryCount++;
