@@ -204,6 +204,10 @@ namespace LogServiceStub
 
         private static int Reply(int statusCode, string message, string error, out string reply)
         {
+            if (statusCode != 200)
+            {
+                Console.WriteLine("answered " + statusCode + " " + error + ": " + message);
+            }
             reply = JsonSerializer.Serialize(new Dictionary<string, string>
             {
                 { "statusCode", statusCode.ToString() },
