@@ -6,15 +6,15 @@ namespace Evralix.LTS.LOG
 {
     public class ClientConfig
     {
-        private string _compressType = "lz4";
-        private string _userAgent = "log-net-sdk/v1.7.0";
-        private int _connectionTimeout = 30000;
-        private int _maxRetries = 2;
-        private int _requestTimeout = 60000;
-        private int _retryInterval = 100;
-        private int _maxConnections = 1000;
-        private double _initialDelaySeconds = 0.5;
-        private double _backoffMultiplier = 2.0;
+        private string _compressType = LogConsts.VALUE_HEADER_COMPRESSTYPE_LZ4;
+        private string _userAgent = LogConsts.USER_AGENT;
+        private int _connectionTimeout = LogConsts.DEFAULT_LTS_CONNECT_TIMEOUT;
+        private int _maxRetries = LogConsts.DEFAULT_LTS_RETRY_TIME;
+        private int _requestTimeout = LogConsts.DEFAULT_LTS_READWRT_TIMEOUT;
+        private int _retryInterval = LogConsts.DEFAULT_LTS_RETRY_INTERVALBASE;
+        private int _maxConnections = LogConsts.DEFAULT_LTS_MAX_CONNECTIONS;
+        private double _initialDelaySeconds = LogConsts.DEFAULT_RETRY_DELAY_SECONDS;
+        private double _backoffMultiplier = LogConsts.DEFAULT_RETRY_BACKOFF_Multiplier;
         private List<string> _noRetryCode = LogConsts.DEFAULT_NO_RETRY_CODE;
 
         public int RetryIntervalBase { get { return this._retryInterval; } set { this._retryInterval = value; } }
@@ -39,13 +39,13 @@ namespace Evralix.LTS.LOG
         /// </summary>
         public static bool CheckClientConfig(ClientConfig config)
         {
-            if (string.IsNullOrEmpty(config.CompressType) || config.CompressType != "lz4" || string.IsNullOrEmpty(config.UserAgent))
+            if (string.IsNullOrEmpty(config.CompressType) || config.CompressType != LogConsts.VALUE_HEADER_COMPRESSTYPE_LZ4 || string.IsNullOrEmpty(config.UserAgent))
             {
                 return false;
             }
             // All counts, timeouts and the retry interval must be strictly positive. MaxRetries is
             // the only value that may be zero. A negative MaxRetries still fails.
-            if (config.MaxConnections <= 0 || config.MaxConnections <= 0 || config.RequestTimeout <= 0 || config.RetryIntervalBase <= 0 || config.ConnectionTimeout <= 0 || config.MaxRetries < 0)
+            if (config.MaxConnections <= 0 || config.RequestTimeout <= 0 || config.RetryIntervalBase <= 0 || config.ConnectionTimeout <= 0 || config.MaxRetries < 0)
             {
                 return false;
             }
