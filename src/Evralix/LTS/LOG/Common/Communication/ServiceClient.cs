@@ -1,14 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Threading.Tasks;
 using Evralix.LTS.LOG.Response;
-using Google.Protobuf;
-using Google.Protobuf.Reflection;
-using Evralix.LTS.LOG.Common.Communication;
-using System.Net.Http.Headers;
 using System.Net.Http;
-using OpenTelemetry.Proto.Logs.V1;
 
 namespace Evralix.LTS.LOG.Common.Communication
 {
@@ -57,7 +51,7 @@ namespace Evralix.LTS.LOG.Common.Communication
             int retryCount = 0;
             // retryCount runs from 0 to _maxRetries, so there are at most _maxRetries + 1 sends. A
             // negative _maxRetries skips the loop and reaches the final throw.
-            while (true && (retryCount <= _maxRetries))
+            while (retryCount <= _maxRetries)
             {
                 try
                 {
@@ -65,8 +59,7 @@ namespace Evralix.LTS.LOG.Common.Communication
                     {
                         // An HttpRequestMessage cannot be sent twice, so each retry sends a fresh
                         // copy.
-                        var requestClone = ServiceClient.CloneRequest(request);
-                        request = requestClone;
+                        request = ServiceClient.CloneRequest(request);
                     }
                     HttpResponseMessage response = _httpClient.SendAsync(request).GetAwaiter().GetResult();
                     string body = response.Content.ReadAsStringAsync().GetAwaiter().GetResult();
@@ -115,14 +108,13 @@ namespace Evralix.LTS.LOG.Common.Communication
         public async Task<IResponse> DoHttpAsync(HttpRequestMessage request)
         {
             int retryCount = 0;
-            while (true && (retryCount <= _maxRetries))
+            while (retryCount <= _maxRetries)
             {
                 try
                 {
                     if (retryCount > 0)
                     {
-                        var requestClone = ServiceClient.CloneRequest(request);
-                        request = requestClone;
+                        request = ServiceClient.CloneRequest(request);
                     }
                     HttpResponseMessage response = await _httpClient.SendAsync(request);
                     string body = await response.Content.ReadAsStringAsync();
