@@ -5,7 +5,6 @@ using pb = global::Google.Protobuf;
 using pbc = global::Google.Protobuf.Collections;
 using pbr = global::Google.Protobuf.Reflection;
 using scg = global::System.Collections.Generic;
-using Evralix.LTS.LOG.Common.Communication;
 namespace OpenTelemetry.Proto.Logs.V1 {
 
   #region Enums
