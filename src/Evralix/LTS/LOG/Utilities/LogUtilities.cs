@@ -125,21 +125,21 @@ namespace Evralix.LTS.LOG.Utilities
         {
             using (SHA256 sha256 = SHA256.Create())
             {
-                byte[] sha256Bytes = Encoding.UTF8.GetBytes(body_string);
-                byte[] cryString = sha256.ComputeHash(sha256Bytes);
+                byte[] bodyBytes = Encoding.UTF8.GetBytes(body_string);
+                byte[] hashBytes = sha256.ComputeHash(bodyBytes);
                 // 转换为十六进制字符串
-                string hexString = BitConverter.ToString(cryString).Replace("-", "").ToLower();
+                string hexString = BitConverter.ToString(hashBytes).Replace("-", "").ToLower();
                 return hexString;
             }
         }
         /// <summary>
         /// Data comes first and the key second; the chained calls in GetSign rely on this order.
         /// </summary>
-        public static byte[] HmacSha256(byte[] singer_date, byte[] k_secret)
+        public static byte[] HmacSha256(byte[] data, byte[] key)
         {
-            using (var hmac = new HMACSHA256(k_secret))
+            using (var hmac = new HMACSHA256(key))
             {
-                return hmac.ComputeHash(singer_date);
+                return hmac.ComputeHash(data);
             }
         }
         /// <summary>
@@ -167,11 +167,11 @@ namespace Evralix.LTS.LOG.Utilities
             byte[] kdate = Utils.HmacSha256(Encoding.UTF8.GetBytes(dateStr), kSecretBytes);
             byte[] kak = Utils.HmacSha256(Encoding.UTF8.GetBytes(ak), kdate);
             byte[] kday = Utils.HmacSha256(Encoding.UTF8.GetBytes(dayStr), kak);
-            byte[] singer_des = Utils.HmacSha256(Encoding.UTF8.GetBytes(signingStr), kday);// 计算 HMAC-SHA256
+            byte[] signatureBytes = Utils.HmacSha256(Encoding.UTF8.GetBytes(signingStr), kday);// 计算 HMAC-SHA256
             // The 32-byte HMAC is Base64 encoded (44 characters), not hex.
-            string hexString = Convert.ToBase64String(singer_des);
+            string signatureBase64 = Convert.ToBase64String(signatureBytes);
             // 格式化输出
-            string signature = ak + " Headers=evralix-eop-request-id;" + "eop-date" + " Signature=" + hexString;
+            string signature = ak + " Headers=evralix-eop-request-id;" + "eop-date" + " Signature=" + signatureBase64;
 
             return signature;
         }
