@@ -127,7 +127,7 @@ namespace Evralix.LTS.LOG.Response
         public string Error { set; get; }
 
         [JsonProperty("returnObj")]
-        public PullLogsReturnObj ReturnObj { set; get; } // PullLogsReturnObj
+        public PullLogsReturnObj ReturnObj { set; get; }
         /// <summary>
         /// Json.NET uses the public parameterless constructor when present, then sets properties by
         /// their JsonProperty names.
@@ -208,8 +208,7 @@ namespace Evralix.LTS.LOG.Response
         /// </summary>
         public void Print()
         {
-            string JLS = JsonConvert.SerializeObject(Rows);
-            Console.WriteLine("Response:"+ "  status:" + Status + " ,  cursor:" + Cursor.ToString() + " ,  next:" + Next.ToString() + " ,  rows:" + JLS);
+            Console.WriteLine("Response:"+ "  status:" + Status + " ,  cursor:" + Cursor.ToString() + " ,  next:" + Next.ToString() + " ,  rows:" + JsonConvert.SerializeObject(Rows));
         }
     }
 
